@@ -1,0 +1,103 @@
+using System;
+
+namespace SignCodeWait
+{
+    class SignWait
+    {
+        private string JobInfoFile;
+        private string JobNumber;
+
+        static void Main(string[] args)
+        {
+
+            // check commandline args and override env setting
+            if (args.Length == 1 && args[0] == "/test")
+            {
+                // The /test switch replaces any existing Sign.OutputInfo value with a fixed info
+                // path before it is read below.
+                Environment.SetEnvironmentVariable("Sign.OutputInfo", @"\src\msr\sd\trident\1\target\sign.info.xml");
+            }
+
+            SignWait I = new SignWait();
+            I.JobInfoFile = Environment.GetEnvironmentVariable("Sign.OutputInfo");
+
+            // Load and parse errors from Main are not caught here, unlike failures inside Run,
+            // which are only printed.
+            if (string.IsNullOrEmpty(I.JobInfoFile))
+                throw new ArgumentException("Invalid job information (%Sign.OutputInfo%)");
+
+            Console.Out.WriteLine("BuildSign: Job information = {0}", I.JobInfoFile);
+
+            System.Xml.XmlDocument sdf = new System.Xml.XmlDocument();
+            sdf.Load(I.JobInfoFile);
+            var N = sdf.SelectSingleNode("/SignInfo/Job/Number");
+            if (N != null)
+                I.JobNumber = N.InnerText;
+
+            // A missing Number node and an empty Number element both leave JobNumber empty, so
+            // both stop here before any call to the signing service.
+            if (string.IsNullOrEmpty(I.JobNumber))
+                throw new ArgumentException("Invalid job number (SignInfo/Job/Number)");
+
+            I.Run();
+        }
+
+        public void Run()
+        {
+            CODESIGN.Submitter.JobWatcher jobWatcher = null;
+
+            try
+            {
+                jobWatcher = new CODESIGN.Submitter.JobWatcher();
+
+                Console.Out.WriteLine("Waiting for job {0} to complete", JobNumber);
+
+                // The job is watched on the service at host signing.example, port 9556.
+                jobWatcher.Watch(JobNumber, "signing.example", 9556, true);
+                // When IsDone is false, only a still-processing message is printed and the method
+                // returns normally, with no error raised.
+                bool AUH = jobWatcher.IsDone;
+                if (AUH)
+                {
+                    Console.WriteLine("Job is finished, Success={0}  Signed={1}  BytesSigned={2}",
+                   jobWatcher.IsSuccess, jobWatcher.TotalSigned, jobWatcher.TotalByteSize);
+
+                    if (jobWatcher.IsPartial)
+                    {
+                        Console.WriteLine("Partial Success: {0}", jobWatcher.IsPartial);
+                    }
+
+                    foreach (CODESIGN.Submitter.JobError jobError in jobWatcher.ErrorList.Values)
+                    {
+                        Console.WriteLine(jobError.Number + ":" + jobError.Description + " {" + jobError.Explanation + "}");
+                    }
+
+                    // Failed files are listed after the errors.
+                    foreach (CODESIGN.Submitter.JobFile jobFile in jobWatcher.FailedFileList.Values)
+                    {
+                        Console.WriteLine("Failed -> " + jobFile.FileFullPath);
+                    }
+                }
+                else
+                {
+                    Console.WriteLine("Job {0} is still being processed!", JobNumber);
+                }
+            }
+            catch (Exception oops)
+            {
+
+                Console.WriteLine("Job submission failed: {0}", CODESIGN.EventLogProxy.GetMessage(oops));
+
+                // jobWatcher is still null if the JobWatcher constructor threw, so its error list
+                // is only printed once a watcher exists.
+                if (jobWatcher != null)
+                {
+                    foreach (CODESIGN.Submitter.JobError jobError in jobWatcher.ErrorList.Values)
+                    {
+                        Console.WriteLine(jobError.Number + ":" + jobError.Description + " {" + jobError.Explanation + "}");
+                    }
+                }
+            }
+        }
+    }
+}
