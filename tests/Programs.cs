@@ -30,10 +30,13 @@ namespace Tests
             }
         }
 
-        public static string InfoXml(string number, string outputPath)
+        // Writes a job's info file into the working directory and returns its path.
+        public static string WriteInfo(string workDir, string fileName, string number, string outputPath)
         {
+            string infoFile = Path.Combine(workDir, fileName);
             string output = outputPath == null ? "" : "<OutputPath>" + outputPath + "</OutputPath>";
-            return "<SignInfo><Job><Number>" + number + "</Number>" + output + "</Job></SignInfo>";
+            File.WriteAllText(infoFile, "<SignInfo><Job><Number>" + number + "</Number>" + output + "</Job></SignInfo>");
+            return infoFile;
         }
     }
 }

@@ -10,8 +10,7 @@ namespace Tests
         [Fact]
         public void PassesJobInfoToTheProgram()
         {
-            string infoFile = Path.Combine(WorkDir, "sign.info.xml");
-            File.WriteAllText(infoFile, Programs.InfoXml("4711", "/out/job4711"));
+            string infoFile = Programs.WriteInfo(WorkDir, "sign.info.xml", "4711", "/out/job4711");
 
             var result = Programs.Run("SignCodeRun", WorkDir, infoFile, "env");
 
@@ -23,7 +22,7 @@ namespace Tests
         [Fact]
         public void TestSwitchReadsTheFixedInfoFile()
         {
-            File.WriteAllText(Path.Combine(WorkDir, @"\src\dorrovik\sd\trident\1\target\sign.info.xml"), Programs.InfoXml("4712", "/out"));
+            Programs.WriteInfo(WorkDir, @"\src\dorrovik\sd\trident\1\target\sign.info.xml", "4712", "/out");
 
             var result = Programs.Run("SignCodeRun", WorkDir, null, "/test", "printenv", "Sign.Job.Number");
 
@@ -34,8 +33,7 @@ namespace Tests
         [Fact]
         public void MissingOutputPathStopsBeforeTheProgramStarts()
         {
-            string infoFile = Path.Combine(WorkDir, "sign.info.xml");
-            File.WriteAllText(infoFile, Programs.InfoXml("4711", null));
+            string infoFile = Programs.WriteInfo(WorkDir, "sign.info.xml", "4711", null);
 
             var result = Programs.Run("SignCodeRun", WorkDir, infoFile, "touch", "started");
 

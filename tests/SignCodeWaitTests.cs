@@ -59,18 +59,11 @@ namespace Tests
             Service = service;
         }
 
-        private string WriteInfo(string number)
-        {
-            string infoFile = Path.Combine(WorkDir, "sign.info.xml");
-            File.WriteAllText(infoFile, Programs.InfoXml(number, "/out"));
-            return infoFile;
-        }
-
         [Fact]
         public void PrintsHowAFinishedJobEnded()
         {
             Service.WriteJob("5001", DoneJob);
-            File.WriteAllText(Path.Combine(WorkDir, @"\src\msr\sd\trident\1\target\sign.info.xml"), Programs.InfoXml("5001", "/out"));
+            Programs.WriteInfo(WorkDir, @"\src\msr\sd\trident\1\target\sign.info.xml", "5001", "/out");
 
             var result = Programs.Run("SignCodeWait", WorkDir, null, "/test");
 
@@ -84,7 +77,7 @@ namespace Tests
         public async Task WaitsUntilTheJobIsDone()
         {
             Service.WriteJob("5002", "<Job Done=\"false\" />");
-            string infoFile = WriteInfo("5002");
+            string infoFile = Programs.WriteInfo(WorkDir, "sign.info.xml", "5002", "/out");
 
             Task<(int ExitCode, string Out, string Error)> run = Task.Run(() => Programs.Run("SignCodeWait", WorkDir, infoFile));
             await Task.Delay(2000);
@@ -98,7 +91,7 @@ namespace Tests
         {
             Service.WriteJob("5003", "<Job Done=\"false\" />");
 
-            var result = Programs.Run("SignCodeWait", WorkDir, WriteInfo("5003"));
+            var result = Programs.Run("SignCodeWait", WorkDir, Programs.WriteInfo(WorkDir, "sign.info.xml", "5003", "/out"));
 
             Assert.Contains("Job 5003 is still being processed!", result.Out);
         }
@@ -106,7 +99,7 @@ namespace Tests
         [Fact]
         public void ReportsAnUnknownJob()
         {
-            var result = Programs.Run("SignCodeWait", WorkDir, WriteInfo("5999"));
+            var result = Programs.Run("SignCodeWait", WorkDir, Programs.WriteInfo(WorkDir, "sign.info.xml", "5999", "/out"));
 
             Assert.Contains("Job submission failed: Response status code does not indicate success: 404", result.Out);
         }
