@@ -20,6 +20,14 @@ namespace Tests
         }
 
         [Fact]
+        public void PassesOnTheProgramsExitCode()
+        {
+            var result = Programs.Run("SignCodeRun", WorkDir, Programs.WriteInfo(WorkDir, "sign.info.xml", "4711", "/out"), "false");
+
+            Assert.Equal(1, result.ExitCode);
+        }
+
+        [Fact]
         public void TestSwitchReadsTheFixedInfoFile()
         {
             Programs.WriteInfo(WorkDir, @"\src\dorrovik\sd\trident\1\target\sign.info.xml", "4712", "/out");

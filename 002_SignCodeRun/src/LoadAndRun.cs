@@ -77,19 +77,17 @@ namespace SignCodeRun
             // Arguments[StartIndex] is the program to run; Main has already returned unless at
             // least one argument follows the optional /test flag.
             string program = Arguments[this.StartIndex];
-            string arguments = null;
-            // Arguments are rejoined with single spaces and no quoting, so an argument containing
-            // spaces reaches the child split in two.
-            if (Arguments.Length > this.StartIndex + 1) arguments = string.Join(" ", Arguments, StartIndex + 1, Arguments.Length - StartIndex - 1);
 
             ProcessStartInfo psi = new ProcessStartInfo(program);
-            if (!string.IsNullOrEmpty(arguments)) psi.Arguments = arguments;
+            // Each argument is handed on as it came, so one containing spaces stays whole.
+            for (int i = this.StartIndex + 1; i < Arguments.Length; i++) psi.ArgumentList.Add(Arguments[i]);
             psi.UseShellExecute = false;
             psi.CreateNoWindow = false;
 
             Process process = Process.Start(psi);
-            // Waits without a timeout; the child's exit code is not passed on.
+            // Waits without a timeout, then passes on the child's exit code.
             process.WaitForExit();
+            Environment.ExitCode = process.ExitCode;
         }
 
     }
