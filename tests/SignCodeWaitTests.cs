@@ -67,6 +67,7 @@ namespace Tests
 
             var result = Programs.Run("SignCodeWait", WorkDir, null, "/test");
 
+            Assert.Equal(1, result.ExitCode);
             Assert.Contains("Job is finished, Success=False  Signed=2  BytesSigned=81920\n", result.Out);
             Assert.Contains("Partial Success: True\n", result.Out);
             Assert.Contains("1203:Signing failed {not a signable file}\n", result.Out);
@@ -81,9 +82,11 @@ namespace Tests
 
             Task<(int ExitCode, string Out, string Error)> run = Task.Run(() => Programs.Run("SignCodeWait", WorkDir, infoFile));
             await Task.Delay(2000);
-            Service.WriteJob("5002", DoneJob);
+            Service.WriteJob("5002", "<Job Done=\"true\" Success=\"true\" Signed=\"3\" Bytes=\"4096\" />");
 
-            Assert.Contains("Job is finished", (await run).Out);
+            var result = await run;
+            Assert.Equal(0, result.ExitCode);
+            Assert.Contains("Job is finished, Success=True", result.Out);
         }
 
         [Fact]
@@ -93,6 +96,7 @@ namespace Tests
 
             var result = Programs.Run("SignCodeWait", WorkDir, Programs.WriteInfo(WorkDir, "sign.info.xml", "5003", "/out"));
 
+            Assert.Equal(1, result.ExitCode);
             Assert.Contains("Job 5003 is still being processed!", result.Out);
         }
 
@@ -101,6 +105,7 @@ namespace Tests
         {
             var result = Programs.Run("SignCodeWait", WorkDir, Programs.WriteInfo(WorkDir, "sign.info.xml", "5999", "/out"));
 
+            Assert.Equal(1, result.ExitCode);
             Assert.Contains("Job submission failed: Response status code does not indicate success: 404", result.Out);
         }
     }

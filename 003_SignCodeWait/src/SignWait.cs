@@ -22,7 +22,7 @@ namespace SignCodeWait
             I.JobInfoFile = Environment.GetEnvironmentVariable("Sign.OutputInfo");
 
             // Load and parse errors from Main are not caught here, unlike failures inside Run,
-            // which are only printed.
+            // which are printed and set a failing exit code.
             if (string.IsNullOrEmpty(I.JobInfoFile))
                 throw new ArgumentException("Invalid job information (%Sign.OutputInfo%)");
 
@@ -54,8 +54,8 @@ namespace SignCodeWait
 
                 // The job is watched on the service at host signing.example, port 9556.
                 jobWatcher.Watch(JobNumber, "signing.example", 9556, true);
-                // When IsDone is false, only a still-processing message is printed and the method
-                // returns normally, with no error raised.
+                // When IsDone is false, a still-processing message is printed and the exit code is
+                // set to 1, with no error raised.
                 bool AUH = jobWatcher.IsDone;
                 if (AUH)
                 {
@@ -77,16 +77,21 @@ namespace SignCodeWait
                     {
                         Console.WriteLine("Failed -> " + jobFile.FileFullPath);
                     }
+
+                    if (!jobWatcher.IsSuccess || jobWatcher.FailedFileList.Count > 0)
+                        Environment.ExitCode = 1;
                 }
                 else
                 {
                     Console.WriteLine("Job {0} is still being processed!", JobNumber);
+                    Environment.ExitCode = 1;
                 }
             }
             catch (Exception oops)
             {
 
                 Console.WriteLine("Job submission failed: {0}", CODESIGN.EventLogProxy.GetMessage(oops));
+                Environment.ExitCode = 1;
 
                 // jobWatcher is still null if the JobWatcher constructor threw, so its error list
                 // is only printed once a watcher exists.
