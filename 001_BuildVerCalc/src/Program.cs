@@ -39,7 +39,7 @@ namespace BuildVerCalc
                 Console.Out.Write(initial.ToString(sb.ToString()));
                 return 0;
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentOutOfRangeException)
             {
                 Console.Error.WriteLine("Error: Bad parameter. Check your command-line arguments.");
                 return 2;
