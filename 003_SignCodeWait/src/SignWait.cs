@@ -18,28 +18,28 @@ namespace SignCodeWait
                 Environment.SetEnvironmentVariable("Sign.OutputInfo", @"\src\msr\sd\trident\1\target\sign.info.xml");
             }
 
-            SignWait I = new SignWait();
-            I.JobInfoFile = Environment.GetEnvironmentVariable("Sign.OutputInfo");
+            SignWait signWait = new SignWait();
+            signWait.JobInfoFile = Environment.GetEnvironmentVariable("Sign.OutputInfo");
 
             // Load and parse errors from Main are not caught here, unlike failures inside Run,
             // which are printed and set a failing exit code.
-            if (string.IsNullOrEmpty(I.JobInfoFile))
+            if (string.IsNullOrEmpty(signWait.JobInfoFile))
                 throw new ArgumentException("Invalid job information (%Sign.OutputInfo%)");
 
-            Console.Out.WriteLine("BuildSign: Job information = {0}", I.JobInfoFile);
+            Console.Out.WriteLine("BuildSign: Job information = {0}", signWait.JobInfoFile);
 
-            System.Xml.XmlDocument sdf = new System.Xml.XmlDocument();
-            sdf.Load(I.JobInfoFile);
-            var N = sdf.SelectSingleNode("/SignInfo/Job/Number");
-            if (N != null)
-                I.JobNumber = N.InnerText;
+            System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+            doc.Load(signWait.JobInfoFile);
+            var node = doc.SelectSingleNode("/SignInfo/Job/Number");
+            if (node != null)
+                signWait.JobNumber = node.InnerText;
 
             // A missing Number node and an empty Number element both leave JobNumber empty, so
             // both stop here before any call to the signing service.
-            if (string.IsNullOrEmpty(I.JobNumber))
+            if (string.IsNullOrEmpty(signWait.JobNumber))
                 throw new ArgumentException("Invalid job number (SignInfo/Job/Number)");
 
-            I.Run();
+            signWait.Run();
         }
 
         public void Run()
