@@ -56,8 +56,7 @@ namespace SignCodeWait
                 jobWatcher.Watch(JobNumber, "signing.example", 9556, true);
                 // When IsDone is false, a still-processing message is printed and the exit code is
                 // set to 1, with no error raised.
-                bool AUH = jobWatcher.IsDone;
-                if (AUH)
+                if (jobWatcher.IsDone)
                 {
                     Console.WriteLine("Job is finished, Success={0}  Signed={1}  BytesSigned={2}",
                    jobWatcher.IsSuccess, jobWatcher.TotalSigned, jobWatcher.TotalByteSize);
